@@ -1,0 +1,17 @@
+using Microsoft.Extensions.Caching.Memory;
+using System;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace NotificationService.Configuration
+{
+    static class MemoryCache
+    {
+        internal static void Configure(MemoryCacheOptions obj)
+        {
+            // When memory is compacted, half of the entries are evicted.
+            obj.CompactionPercentage = 0.5;
+            // Expired entries are scanned for every ten seconds.
+            obj.ExpirationScanFrequency = TimeSpan.FromSeconds(10);
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using Microsoft.AspNetCore.DataProtection;
+
+namespace NotificationService
+{
+    internal static class DataProtection
+    {
+        internal static void Configure(DataProtectionOptions obj)
+        {
+            // Keys are isolated per discriminator, so changing this value makes previously
+            // protected payloads unreadable.
+            obj.ApplicationDiscriminator = "NotificationServices";
+        }
+    }
+}

@@ -1,0 +1,17 @@
+namespace NotificationService.AnalyticsEventProvider
+{
+    public struct ChannelIndexedObject
+    {
+        /// <summary>
+        /// Builds a channel/index pair; the struct compares by value, so equal pairs match as keys.
+        /// </summary>
+        public static ChannelIndexedObject From(int channel, int obj) => new ChannelIndexedObject
+        {
+            Channel = channel,
+            Index = obj
+        };
+        public int Channel { get; set; }
+
+        public int Index { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+
+namespace NotificationService.AnalyticsEventProvider.Models
+{
+    /// <summary>
+    /// Channels restrict the lookup to these channel indexes.
+    /// </summary>
+    public class CrossingLinesQuery : AnalyticsQueryBase
+    {
+        public string EndPointId { get; set; }
+        public List<int> Channels { get; set; }        
+    }
+}

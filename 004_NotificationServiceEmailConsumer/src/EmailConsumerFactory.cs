@@ -1,0 +1,43 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Microsoft.Extensions.Logging;
+using NotificationService.Core;
+using NotificationService.Core.Configuration;
+using NotificationService.Core.Contracts;
+using NotificationService.EmailConsumer.Configuration;
+
+namespace NotificationService.EmailConsumer
+{
+    internal class EmailConsumerFactory : IConsumersFactory
+    {
+        private readonly IConfigurationService _configService;
+        private readonly IAnalyticsInfo _analyticsInfo;
+        private readonly IPasswordProtectionService _protector;
+        private readonly IEmailService _emailService;
+        private readonly ILogger _logger;
+
+        public EmailConsumerFactory(ILogger logger, IEmailService emailService, IConfigurationService config, IAnalyticsInfo analyticsInfo, IPasswordProtectionService protector)
+        {
+            _logger = logger;
+            _emailService = emailService;
+            _configService = config;
+            _analyticsInfo = analyticsInfo;
+            _protector = protector;
+        }
+
+        public async Task<IConsumer[]> GetConsumers()
+        {
+            var config = await _configService.GetSection<EmailConfiguration>();
+            var monitors = new List<EmailConsumer>();
+            if (config.Destinations == null) return System.Array.Empty<IConsumer>(); 
+            foreach (var destinations in config.Destinations)
+            {
+                var service = new EmailConsumer(_logger, _emailService, _analyticsInfo, _protector, destinations);
+                monitors.Add(service);
+            }
+
+            var consumers = monitors.ToArray();
+            return consumers;
+        }
+    }
+}
