@@ -12,7 +12,7 @@ namespace NotificationService
     /// </summary>
     public interface INotificationServiceWorker : IHostedService
     {
-        Task<IMessageBus> GetActiveMessageBus(CancellationToken token);
+        Task<IMessageBus?> GetActiveMessageBus(CancellationToken token);
         Task<IReadOnlyList<ProviderStatusModel>> GetProvidersStatuses(CancellationToken token);
         Task<IReadOnlyList<ConsumerStatusModel>> GetConsumersStatuses(CancellationToken token);
     }

@@ -97,7 +97,7 @@ namespace NotificationService.AnalyticsEventProvider
                     i => TimeSpan.FromSeconds(10), // Пауза между попытками подключения
                     OnRetry);
 
-            return policy.ExecuteAsync(async token =>
+            return _task = policy.ExecuteAsync(async token =>
             {
                 try
                 {

@@ -133,11 +133,11 @@ namespace NotificationService.EmailConsumer
                     $"Sent message to the {Id} ({serverDest.SmtpServer}:{serverDest.SmtpPort} from {destination.From.Email}) to {destination.To.Email})");
                 _logger.LogDebug(
                     $"Attachment size {email.Images.Sum(x => x.Data.Length)}");
-                Status = ComponentStatus.From(ComponentState.Working);
+                Status = ComponentStatus.From(ComponentState.Ok);
             }
             catch (Exception ex)
             {
-                Status = ComponentStatus.From(ComponentState.Crushed, ex);
+                Status = ComponentStatus.From(ComponentState.Failed, ex);
             }
 
         }

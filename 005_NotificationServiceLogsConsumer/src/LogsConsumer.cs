@@ -47,11 +47,11 @@ namespace NotificationService.LogsConsumer
 
                 _internalLogger.Information("{0} (image file: {1})", message.Message, imageFile);
 
-                Status = ComponentStatus.From(ComponentState.OK);
+                Status = ComponentStatus.From(ComponentState.Ok);
             }
             catch (Exception ex)
             {
-                Status = ComponentStatus.From(ComponentState.Error, ex);
+                Status = ComponentStatus.From(ComponentState.Failed, ex);
             }
         }
 

@@ -41,8 +41,6 @@ namespace NotificationService.TelegramConsumer
             Text = msg.Text;
             Chat = msg.Chat.Id;
             Type = msg.Chat.Type;
-            // Null when the chat has no photo.
-            PhotoId = msg.Chat.Photo?.SmallFileId;
         }
 
         private Message GetMessage(Update update)

@@ -76,7 +76,10 @@ namespace NotificationService.TelegramConsumer
             for (int i = 0; i < countMessages; i++)
             {
                 var msg = messages[i];
-                imageList.Add(new Image(CreateImageCaption(msg, sourcesInfo), msg.ImageType, msg.Image));
+                if (msg.Image != null)
+                {
+                    imageList.Add(new Image(CreateImageCaption(msg, sourcesInfo), msg.ImageType, msg.Image));
+                }
                 var line = CreateLineMessage(msg, sourcesInfo);
                 stringBuilder.Append(line);
             }
@@ -137,10 +140,9 @@ namespace NotificationService.TelegramConsumer
         {
             foreach (var user in _telegramUsers.Where(x=>x.IsActive))
             {
-                // With exactly one image, its caption already holds the same line as the text, so
-                // the separate text message is skipped. With no images or with several, the text
-                // summary is sent.
-                if (message.Images == null || message.Images != null && message.Images.Count > 1)
+                // When a single image's caption already holds the whole text (one event), the
+                // separate text message is skipped. Otherwise the text summary is sent.
+                if (message.Images?.Count != 1 || message.Images[0].Name != message.TextMessage)
                 {
                     await _bot.SendTextMessageAsync(user.Id, message.TextMessage);
                 }
@@ -149,7 +151,15 @@ namespace NotificationService.TelegramConsumer
                 {
                     try
                     {
-                        await _bot.SendMediaGroupAsync(user.Id, message.Images);
+                        // An album needs 2-10 items, so a single image goes as a photo.
+                        if (message.Images.Count == 1)
+                        {
+                            await _bot.SendPhotoAsync(user.Id, message.Images[0].Data, message.Images[0].Name);
+                        }
+                        else
+                        {
+                            await _bot.SendMediaGroupAsync(user.Id, message.Images);
+                        }
                     }
                     catch (ApiRequestException ex) when (ex.ErrorCode == 400 && ex.Message == "Bad Request: media not found")
                     {
@@ -159,7 +169,7 @@ namespace NotificationService.TelegramConsumer
             }
         }
 
-        public override string Descriptor => "Telegram";
+        public override string Descriptor => TelegramConsumerDefinition.TelegramDescriptor;
         public override Task Process(INotificationsEvent notify)
         {
             // Events that arrive while no user is active are dropped, not queued.
@@ -237,7 +247,7 @@ namespace NotificationService.TelegramConsumer
                 _logger.LogError(ex, $"Can't send telegram message (Exception)");
                 // A failed batch is not pushed back. Its events are lost, and the status records
                 // the failure.
-                Status = ComponentStatus.From(ComponentState.Fail, ex);
+                Status = ComponentStatus.From(ComponentState.Failed, ex);
             }
             finally
             {
@@ -274,8 +284,7 @@ namespace NotificationService.TelegramConsumer
                 username = "@" + username;
             }
 
-            ChatId id = username;
-            return await _bot.GetChatAsync(id);
+            return await _bot.GetChatAsync(username);
         }
     }
 }

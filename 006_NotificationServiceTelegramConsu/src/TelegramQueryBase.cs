@@ -4,11 +4,11 @@ using System.Text.Json.Serialization;
 namespace NotificationService.TelegramConsumer
 {
     /// <summary>
-    /// Serialized through TelegramQueryConverterFactory; QueryType has no setter.
+    /// Serialized through TelegramQueryConverterFactory, which picks the concrete query from Type.
     /// </summary>
     [JsonConverter(typeof(TelegramQueryConverterFactory))]
     public class TelegramQueryBase
     {
-        public TelegramQueryType QueryType { get; }
+        public TelegramQueryType Type { get; set; }
     }
 }

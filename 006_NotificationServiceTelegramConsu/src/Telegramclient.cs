@@ -9,7 +9,6 @@ using Telegram.Bot;
 using Telegram.Bot.Exceptions;
 using Telegram.Bot.Types;
 using Telegram.Bot.Types.Enums;
-using Telegram.Bot.Types.InputFiles;
 
 namespace NotificationService.TelegramConsumer
 {
@@ -29,13 +28,13 @@ namespace NotificationService.TelegramConsumer
         public Task DeleteMessageAsync(long chatId, int messageId, CancellationToken token)
         {
             var chatid = new ChatId(chatId);
-            return _bot.DeleteMessageAsync(chatid, messageId, token);
+            return _bot.DeleteMessage(chatid, messageId, token);
 
         }
 
         public async Task<long> GetChatAsync(string chatid, CancellationToken token = default)
         {
-            var chat = await _bot.GetChatAsync(chatid, token);
+            var chat = await _bot.GetChat(chatid, token);
             return chat.Id;
         }
 
@@ -49,18 +48,18 @@ namespace NotificationService.TelegramConsumer
                 var inputMedia = new List<IAlbumInputMedia>();
 
                 // Shows "uploading photo" in the chat while the album is prepared and sent.
-                await _bot.SendChatActionAsync(chatId, ChatAction.UploadPhoto, token);
+                await _bot.SendChatAction(chatId, ChatAction.UploadPhoto, cancellationToken: token);
 
                 foreach (var image in images)
                 {
                     var stream = new MemoryStream(image.Data, false);
                     // A random name gives each attachment a distinct file name within one album.
-                    var file = new InputMedia(stream, Path.GetFileNameWithoutExtension(Path.GetRandomFileName()));
+                    var file = InputFile.FromStream(stream, Path.GetFileNameWithoutExtension(Path.GetRandomFileName()));
                     inputMedia.Add(new InputMediaPhoto(file) { Caption = image.Name });
                     streams.Add(stream);
                 }
 
-                var messages = await _bot.SendMediaGroupAsync(chatId, inputMedia, token: token);
+                var messages = await _bot.SendMediaGroup(chatId, inputMedia, cancellationToken: token);
 
                 // One message per photo, in the order Telegram returns them.
                 return messages.Select(x => x.MessageId).ToArray();
@@ -78,10 +77,10 @@ namespace NotificationService.TelegramConsumer
         public async Task<int> SendPhotoAsync(long chatId, byte[] imageBuffer, string message, CancellationToken token = default)
         {
             using Stream stream = new MemoryStream(imageBuffer);
-            var element = new InputOnlineFile(stream);
+            var element = InputFile.FromStream(stream);
             var chatid = new ChatId(chatId);
 
-            var msgPhoto = await _bot.SendPhotoAsync(chatid, element, message, cancellationToken: token);
+            var msgPhoto = await _bot.SendPhoto(chatid, element, message, cancellationToken: token);
 
             return msgPhoto.MessageId;
         }
@@ -90,7 +89,7 @@ namespace NotificationService.TelegramConsumer
         {
             var chatid = new ChatId(chatId);
 
-            var msg = await _bot.SendTextMessageAsync(chatid, message, cancellationToken: token);
+            var msg = await _bot.SendMessage(chatid, message, cancellationToken: token);
             return msg.MessageId;
         }
     }

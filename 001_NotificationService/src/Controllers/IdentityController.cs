@@ -95,7 +95,7 @@ namespace NotificationService.Controllers
                 {
                     throw new ArgumentNullException(nameof(request));
                 }
-                var config = await _configService.GetSection<IdentityConfiguration>();
+                var config = await _configService.GetSection(GetDefaultConfig);
 
                 var user = config.Users.FirstOrDefault(u => u.Login == DefaultLogin);
                 if (user == null)
