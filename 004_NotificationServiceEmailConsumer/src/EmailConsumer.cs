@@ -101,6 +101,7 @@ namespace NotificationService.EmailConsumer
             var i = 0;
             foreach (var notificationsEvent in notificationsEvents)
             {
+                if (notificationsEvent.Image == null) continue;
                 i += notificationsEvent.Image.Length;
                 if (i > maxTotalSize) break; // отправляем первые 
                 if (result.Count >= limitNumberAttachment) break; // ограничения сервера и разумные ограничения

@@ -3,6 +3,7 @@ using System.Net.Http.Json;
 using System.Text.Json;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.Configuration;
 
 namespace NotificationService.Tests
 {
@@ -17,15 +18,14 @@ namespace NotificationService.Tests
 
         public string Environment { get; set; } = "Development";
 
-        public Dictionary<string, string> Settings { get; } = new();
+        public Dictionary<string, string?> Settings { get; } = new();
 
         protected override void ConfigureWebHost(IWebHostBuilder builder)
         {
             builder.UseEnvironment(Environment);
-            builder.UseSetting("ConfigurationPath", ConfigFolder);
-            builder.UseSetting("RepositoryStorage", Path.Combine(ConfigFolder, "Logs"));
-            foreach (var item in Settings)
-                builder.UseSetting(item.Key, item.Value);
+            Settings["ConfigurationPath"] = ConfigFolder;
+            Settings["RepositoryStorage"] = Path.Combine(ConfigFolder, "Logs");
+            builder.ConfigureAppConfiguration(c => c.AddInMemoryCollection(Settings));
         }
 
         public async Task<HttpClient> CreateAuthorizedClient(string passwordHash = EmptyPasswordHash)

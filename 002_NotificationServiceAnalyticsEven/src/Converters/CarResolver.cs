@@ -37,69 +37,79 @@ namespace NotificationService.AnalyticsEventProvider.Converters
             // The wait does not take the cancellation token, so cancellation only affects the
             // server request.
             await _sync.WaitAsync();
-            if (!_cache.TryGetValue(carKey, out GetCarProperties result))
+            try
             {
-                var api = AnalyticServiceHttp.Instance;
-
-                var endpointSettings = _endPoint.Settings;
-                var address = new Uri(endpointSettings.Address);
-                var serverUser = new ServerUser(endpointSettings.Login, _passwordProtectionService.Decode(endpointSettings.Password));
-
-                // Each request is limited to a 5-second timeout.
-                var rp = new RequestParameters
+                if (!_cache.TryGetValue(carKey, out GetCarProperties result))
                 {
-                    ServerAddress = address,
-                    Timeout = TimeSpan.FromSeconds(5),
-                    User = serverUser,
-                };
+                    var api = AnalyticServiceHttp.Instance;
 
-                result = await api.LicensePlateRecognition.GetCarAsync(carId, rp, token);
-                _cache.Set(carKey, result);
+                    var endpointSettings = _endPoint.Settings;
+                    var address = new Uri(endpointSettings.Address);
+                    var serverUser = new ServerUser(endpointSettings.Login, _passwordProtectionService.Decode(endpointSettings.Password));
+
+                    // Each request is limited to a 5-second timeout.
+                    var rp = new RequestParameters
+                    {
+                        ServerAddress = address,
+                        Timeout = TimeSpan.FromSeconds(5),
+                        User = serverUser,
+                    };
+
+                    result = await api.LicensePlateRecognition.GetCarAsync(carId, rp, token);
+                    _cache.Set(carKey, result);
+                }
+
+                return result;
             }
-
-            _sync.Release();
-
-            return result;
+            finally
+            {
+                _sync.Release();
+            }
         }
 
         public async Task<CarGroup> GetCarGroup(string groupId, CancellationToken token)
         {
-            var groupKey = new CarKey(groupId);
+            var groupKey = new CarGroupKey(groupId);
 
             await _sync.WaitAsync();
-            if (!_cache.TryGetValue(groupKey, out CarGroup carGroup))
+            try
             {
-                var api = AnalyticServiceHttp.Instance;
-
-                var endpointSettings = _endPoint.Settings;
-                var address = new Uri(endpointSettings.Address);
-                var serverUser = new ServerUser(endpointSettings.Login, _passwordProtectionService.Decode(endpointSettings.Password));
-
-                var rp = new RequestParameters
+                if (!_cache.TryGetValue(groupKey, out CarGroup carGroup))
                 {
-                    ServerAddress = address,
-                    Timeout = TimeSpan.FromSeconds(5),
-                    User = serverUser,
-                };
+                    var api = AnalyticServiceHttp.Instance;
 
-                // All groups are fetched and the matching id is chosen ignoring case. If no group
-                // matches, null is returned.
-                var groups = await api.LicensePlateRecognition.GetAllCarGroupsAsync(rp, token);
+                    var endpointSettings = _endPoint.Settings;
+                    var address = new Uri(endpointSettings.Address);
+                    var serverUser = new ServerUser(endpointSettings.Login, _passwordProtectionService.Decode(endpointSettings.Password));
 
-                foreach (var group in groups)
-                {
-                    if (groupId.Equals(group.ID, StringComparison.OrdinalIgnoreCase))
+                    var rp = new RequestParameters
                     {
-                        carGroup = group;
+                        ServerAddress = address,
+                        Timeout = TimeSpan.FromSeconds(5),
+                        User = serverUser,
+                    };
+
+                    // All groups are fetched and the matching id is chosen ignoring case. If no group
+                    // matches, null is returned.
+                    var groups = await api.LicensePlateRecognition.GetAllCarGroupsAsync(rp, token);
+
+                    foreach (var group in groups)
+                    {
+                        if (groupId.Equals(group.ID, StringComparison.OrdinalIgnoreCase))
+                        {
+                            carGroup = group;
+                        }
+
+                        _cache.Set(groupKey, carGroup);
                     }
-
-                    _cache.Set(groupKey, carGroup);
                 }
+
+                return carGroup;
             }
-
-            _sync.Release();
-
-            return carGroup;
+            finally
+            {
+                _sync.Release();
+            }
         }
 
         /// <summary>

@@ -57,7 +57,7 @@ namespace NotificationService.AnalyticsEventProvider.Converters
 
                 var groupsValue = string.Join("; ", groupsNames);
 
-                var ownerValue = carInfo.Owner.GetFullName();
+                var ownerValue = carInfo?.Owner.GetFullName();
 
                 // An empty owner name is replaced by the localized unknown-owner text.
                 var ownerName = string.IsNullOrEmpty(ownerValue)

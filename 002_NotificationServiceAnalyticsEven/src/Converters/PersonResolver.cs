@@ -35,65 +35,75 @@ namespace NotificationService.AnalyticsEventProvider.Converters
             // The wait honours the token, so a cancelled caller stops waiting without taking the
             // semaphore.
             await _sync.WaitAsync(token).ConfigureAwait(false);
-
-            if (!_cache.TryGetValue(new PersonKey(personId), out PersonData person))
+            try
             {
-                var api = AnalyticServiceHttp.Instance;
-
-                var endpointSettings = _endPoint.Settings;
-                // Requests here allow up to five minutes, unlike the five-second limit used for
-                // cars.
-                RequestParameters rp = new RequestParameters
+                if (!_cache.TryGetValue(new PersonKey(personId), out PersonData person))
                 {
-                    ServerAddress = new Uri(endpointSettings.Address),
-                    User = new ServerUser(endpointSettings.Login, _passwordProtectionService.Decode(endpointSettings.Password)),
-                    Timeout = TimeSpan.FromMinutes(5)
-                };
+                    var api = AnalyticServiceHttp.Instance;
 
-                person = await api.FaceRecognition.GetPersonAsync(personId, rp, token)
-                    .ConfigureAwait(false);
+                    var endpointSettings = _endPoint.Settings;
+                    // Requests here allow up to five minutes, unlike the five-second limit used for
+                    // cars.
+                    RequestParameters rp = new RequestParameters
+                    {
+                        ServerAddress = new Uri(endpointSettings.Address),
+                        User = new ServerUser(endpointSettings.Login, _passwordProtectionService.Decode(endpointSettings.Password)),
+                        Timeout = TimeSpan.FromMinutes(5)
+                    };
 
-                _cache.Set(new PersonKey(personId), person);
+                    person = await api.FaceRecognition.GetPersonAsync(personId, rp, token)
+                        .ConfigureAwait(false);
+
+                    _cache.Set(new PersonKey(personId), person);
+                }
+
+                return person;
             }
-
-            _sync.Release();
-            return person;
+            finally
+            {
+                _sync.Release();
+            }
         }
 
         public async Task<PersonGroup> GetPersonGroupAsync(string groupId, CancellationToken token)
         {
             await _sync.WaitAsync(token).ConfigureAwait(false);
-
-            if (!_cache.TryGetValue(new PersonGroupKey(groupId), out PersonGroup group))
+            try
             {
-                var api = AnalyticServiceHttp.Instance;
-
-                var endpointSettings = _endPoint.Settings;
-                RequestParameters rp = new RequestParameters
+                if (!_cache.TryGetValue(new PersonGroupKey(groupId), out PersonGroup group))
                 {
-                    ServerAddress = new Uri(endpointSettings.Address),
-                    User = new ServerUser(endpointSettings.Login, _passwordProtectionService.Decode(endpointSettings.Password)),
-                    Timeout = TimeSpan.FromMinutes(5)
-                };
+                    var api = AnalyticServiceHttp.Instance;
 
-                // All groups are fetched and the matching id is chosen ignoring case. If no group
-                // matches, null is returned.
-                var groups = await api.FaceRecognition.GetAllGroupsAsync(rp, token)
-                    .ConfigureAwait(false);
-
-                foreach (var @group1 in groups)
-                {
-                    if (groupId.Equals(@group1.ID, StringComparison.OrdinalIgnoreCase))
+                    var endpointSettings = _endPoint.Settings;
+                    RequestParameters rp = new RequestParameters
                     {
-                        group = @group1;
+                        ServerAddress = new Uri(endpointSettings.Address),
+                        User = new ServerUser(endpointSettings.Login, _passwordProtectionService.Decode(endpointSettings.Password)),
+                        Timeout = TimeSpan.FromMinutes(5)
+                    };
+
+                    // All groups are fetched and the matching id is chosen ignoring case. If no group
+                    // matches, null is returned.
+                    var groups = await api.FaceRecognition.GetAllGroupsAsync(rp, token)
+                        .ConfigureAwait(false);
+
+                    foreach (var @group1 in groups)
+                    {
+                        if (groupId.Equals(@group1.ID, StringComparison.OrdinalIgnoreCase))
+                        {
+                            group = @group1;
+                        }
+
+                        _cache.Set(new PersonGroupKey(groupId), group);
                     }
-
-                    _cache.Set(new PersonGroupKey(groupId), group);
                 }
-            }
 
-            _sync.Release();
-            return group;
+                return group;
+            }
+            finally
+            {
+                _sync.Release();
+            }
         }
 
         /// <summary>
