@@ -107,9 +107,10 @@ namespace NotificationService.Core
     }
 
     /// <summary>
-    /// How often a channel sends what it has gathered; zero sends each event at once.
+    /// How often a channel sends what it has gathered; a struct, so a channel stored without one
+    /// gets zero, which means no timer.
     /// </summary>
-    public class TimeInterval
+    public struct TimeInterval
     {
         public TimeSpan TimeSpan { get; set; }
     }

@@ -63,7 +63,7 @@ namespace NotificationService.AnalyticsEventProvider
       switch (GetObjectType(model.Type))
       {
         case AnalyticsObjectType.EndPoint:
-          EndPointConfigurator.Update(configuration, model);
+          EndPointConfigurator.Update(configuration, model, _passwordProtectionService);
           break;
         case AnalyticsObjectType.Source:
           SourceConfigurator.Update(configuration, model);

@@ -52,11 +52,11 @@ namespace NotificationService.AnalyticsEventProvider
         /// <summary>
         ///     Обновление подключения
         /// </summary>
-        internal static void Update([NotNull] AnalyticsConfiguration config, [NotNull] UpdateSettingsModel model)
+        internal static void Update([NotNull] AnalyticsConfiguration config, [NotNull] UpdateSettingsModel model, IPasswordProtectionService passwordProtectionService)
         {
-            // Replaces the settings object as given, so the password is stored without being
-            // encoded here, unlike in Add.
+            // The password arrives in Base64, as in Add, and is stored encoded.
             var settings = (EndPointSettings)model.Settings;
+            settings.Password = passwordProtectionService.Encode(Encoding.UTF8.GetString(Convert.FromBase64String(settings.Password)));
             var endPoint = GetEndPoint(config, model.Id);
             endPoint.Settings = settings;
         }

@@ -1,6 +1,7 @@
 using System.Net.Http.Json;
 using System.Text;
 using System.Text.Json;
+using System.Text.Json.Serialization;
 
 namespace NotificationService.Tests
 {
@@ -13,7 +14,7 @@ namespace NotificationService.Tests
 
         public static async Task<string> Post(this HttpClient client, string path, object body)
         {
-            var response = await client.PostAsJsonAsync("api/" + path, body, new JsonSerializerOptions());
+            var response = await client.PostAsJsonAsync("api/" + path, body, new JsonSerializerOptions { DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull });
             var text = await response.Content.ReadAsStringAsync();
             if (!response.IsSuccessStatusCode)
                 throw new HttpRequestException($"{path}: {(int)response.StatusCode} {text}", null, response.StatusCode);
@@ -47,6 +48,19 @@ namespace NotificationService.Tests
                     throw new TimeoutException("No stream of the service listens to the analytics server: " + server.Output);
                 await Task.Delay(200);
             }
+        }
+
+        /// <summary>
+        /// Makes a change through the API and waits until the rebuilt bus has opened its event
+        /// stream on the analytics stand-in.
+        /// </summary>
+        public static async Task<T> Rebuilding<T>(this HostProcess server, Func<Task<T>> change)
+        {
+            int Opened() => server.Output.Split("Event stream opened").Length;
+            var before = Opened();
+            var result = await change();
+            HostProcess.WaitUntil(() => Opened() > before);
+            return result;
         }
 
         public static string ReadShared(string path)

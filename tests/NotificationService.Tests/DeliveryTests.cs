@@ -43,7 +43,7 @@ namespace NotificationService.Tests
                 Filters = filters
             });
             var channel = await _client.AddChannel("Logs", "Journal", new { Repository = repository });
-            await _client.Link(_sourceId, "Logs", channel);
+            await _server.Rebuilding(() => _client.Link(_sourceId, "Logs", channel));
             return channel;
         }
 
@@ -55,6 +55,65 @@ namespace NotificationService.Tests
             await Raise("MotionDetectedEvent", new { Event = "Motion", ChannelID = 2 });
             HostProcess.WaitUntil(() => Log(repository).Contains("Motion detected"));
             return Log(repository);
+        }
+
+        private async Task<string> AddEmailChannel(int smtpPort, string interval, int maxSizeAttachment)
+        {
+            var channel = await _client.AddChannel("Email", "Guards", new
+            {
+                Server = new { SmtpServer = "127.0.0.1", SmtpPort = smtpPort, UseSSL = false, Login = "bot", Password = Convert.ToBase64String("secret"u8.ToArray()) },
+                From = new { Email = "bot@example.org", Name = "Bot" },
+                To = new { Email = "guard@example.org", Name = "Guard" },
+                Copies = new[] { new { Email = "chief@example.org", Name = "Chief" } },
+                Subject = "Gate events"
+            }, new { TimeSpan = interval }, maxSizeAttachment);
+            await _server.Rebuilding(() => _client.Link(_sourceId, "Email", channel));
+            return channel;
+        }
+
+        private async Task<string> ChannelState(string id)
+        {
+            var statuses = await _client.Get("Status/GetStatuses");
+            return statuses.GetProperty("Consumers").EnumerateArray().Single(p => p.GetProperty("Id").GetString() == id)
+                .GetProperty("Status").GetProperty("State").GetString();
+        }
+
+        [Fact]
+        public async Task Events_waiting_in_an_email_channel_reach_the_smtp_server_as_one_mail()
+        {
+            using var smtp = HostProcess.SmtpServer();
+            await SetUp("mail");
+            var channel = await AddEmailChannel(smtp.Port, "01:00:00", 2 * Jpeg.Length);
+
+            await Raise("LineCrossedInEvent", new { Event = "LineCrossedIn", ChannelID = 1, LineID = 1 }, Jpeg);
+            await Raise("LineCrossedInEvent", new { Event = "LineCrossedIn", ChannelID = 1, LineID = 2 }, Jpeg);
+            await Raise("FaceIdentifiedEvent", new { Event = "FaceIdentified", ChannelID = 2, PersonID = "p2" }, Jpeg);
+            await LogAfterMarker("mail");
+            await _client.Post("Consumers/Rename", new { Descriptor = "Email", Id = channel, Name = "Guards" });
+            HostProcess.WaitUntil(() => smtp.Output.Contains("END MESSAGE"));
+
+            var mail = smtp.Output;
+            Assert.Single(mail.Split("END MESSAGE").SkipLast(1));
+            Assert.Contains("From: Bot <bot@example.org>", mail);
+            Assert.Contains("To: Guard <guard@example.org>", mail);
+            Assert.Contains("Cc: Chief <chief@example.org>", mail);
+            Assert.Contains("Subject: Gate events", mail);
+            Assert.Contains("Gate [Main gate]: Line 1 crossed in", mail);
+            Assert.Contains("Gate [Main gate]: Line 2 crossed in", mail);
+            Assert.Contains("Gate [Lobby]: Face identified: Anna Smirnova", mail);
+            Assert.Contains("Gate [Lobby]: Motion detected", mail);
+            Assert.Equal(2, mail.Split("Content-Disposition: attachment").Length - 1);
+        }
+
+        [Fact]
+        public async Task An_email_channel_sends_by_its_timer_and_fails_when_the_smtp_server_is_down()
+        {
+            await SetUp("down");
+            var channel = await AddEmailChannel(HostProcess.FreePort(), "00:00:01", 0);
+
+            await LogAfterMarker("down");
+
+            HostProcess.WaitUntil(() => ChannelState(channel).Result == "Failed");
         }
 
         [Fact]
@@ -125,11 +184,11 @@ namespace NotificationService.Tests
         {
             var first = await SetUp("first");
             var second = await _client.AddChannel("Logs", "Second", new { Repository = "second" });
-            await _client.Link(_sourceId, "Logs", second);
+            await _server.Rebuilding(() => _client.Link(_sourceId, "Logs", second));
             await LogAfterMarker("second");
 
             var links = await _client.Get("Notifications/GetLinksByConsumer?descriptor=Logs&id=" + first);
-            await _client.Post("Notifications/Unlink", new { LinkId = links[0].GetProperty("Id").GetString() });
+            await _server.Rebuilding(() => _client.Post("Notifications/Unlink", new { LinkId = links[0].GetProperty("Id").GetString() }));
             await Raise("LineCrossedInEvent", new { Event = "LineCrossedIn", ChannelID = 1, LineID = 7 });
             HostProcess.WaitUntil(() => Log("second").Contains("Line 7"));
 

@@ -49,6 +49,10 @@ namespace NotificationService.Tests
         public static HostProcess AnalyticsServer(string dataFile = "analytics.json") => new("dotnet", port =>
             $"\"{Path.Combine(RepositoryRoot, "stubs/AnalyticsServer/bin", Configuration, "net10.0/AnalyticsServer.dll")}\" --data \"{Path.Combine(AppContext.BaseDirectory, "Data", dataFile)}\" --urls http://127.0.0.1:{port}");
 
+        /// <summary>The Telegram Bot API stand-in with the given data file of tests/Data.</summary>
+        public static HostProcess TelegramBotApi(string dataFile = "telegram.json") => new("dotnet", port =>
+            $"\"{Path.Combine(RepositoryRoot, "stubs/TelegramBotApi/bin", Configuration, "net10.0/TelegramBotApi.dll")}\" --data \"{Path.Combine(AppContext.BaseDirectory, "Data", dataFile)}\" --urls http://127.0.0.1:{port}");
+
         /// <summary>Debian's aiosmtpd, printing every mail it receives.</summary>
         public static HostProcess SmtpServer() => new("/usr/bin/python3", port => $"-u -m aiosmtpd -n -l 127.0.0.1:{port}");
 
@@ -73,19 +77,37 @@ namespace NotificationService.Tests
             }
         }
 
-        private static int FreePort()
+        /// <summary>A free port below 32768, since the Email settings keep the SMTP port as a short.</summary>
+        public static int FreePort()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
+            while (true)
+            {
+                var listener = new TcpListener(IPAddress.Loopback, Random.Shared.Next(20000, 32000));
+                try
+                {
+                    listener.Start();
+                    return ((IPEndPoint)listener.LocalEndpoint).Port;
+                }
+                catch (SocketException)
+                {
+                }
+                finally
+                {
+                    listener.Stop();
+                }
+            }
         }
 
         public void Dispose()
         {
-            if (!_process.HasExited)
+            try
+            {
                 _process.Kill(true);
+            }
+            catch (InvalidOperationException)
+            {
+                // Already stopped by the test.
+            }
             _process.Dispose();
         }
     }

@@ -76,8 +76,7 @@ namespace NotificationService.Controllers
                             // Icons are the distinct detector names taken from every event of
                             // every channel, with "Detector" appended. For example, events
                             // CrossLine and DvpCrossingLine both give "CrossLineDetector", so one
-                            // icon is produced. An unmapped event type throws, and the whole
-                            // request becomes a 400.
+                            // icon is produced.
                             result.Add(new ProviderDescriptionResponse() {Descriptor = descriptor, Id = eventSource.Id, Name = eventSource.Settings.Name, Icons = eventSource.Settings.Channels.SelectMany(p => p.Events).Select(GetDetectorFromEventType).Select(p => $"{p}Detector").Distinct().ToList() });
                         }
                     }
@@ -92,8 +91,8 @@ namespace NotificationService.Controllers
         }
 
         /// <summary>
-        /// Several SDK event types fold into one detector name. Any type that is not listed throws,
-        /// so new SDK event types must be added here or listing providers fails.
+        /// Several SDK event types fold into one detector name. Any type that is not listed keeps
+        /// its own name.
         /// </summary>
         static string GetDetectorFromEventType(NetVideo.Analytics.SDK.EventType eventType)
         {
@@ -172,7 +171,7 @@ namespace NotificationService.Controllers
                 case NetVideo.Analytics.SDK.EventType.SmokingSystem:
                     return "SmokingControl";
                 default:
-                    throw new ArgumentOutOfRangeException(nameof(eventType), eventType, "The event type is unknown or specified incorrectly");
+                    return eventType.ToString();
             }
         }
 
