@@ -167,9 +167,7 @@ namespace NotificationService.Tests
             await WaitForBus(source);
             _factory.Dispose();
 
-            using var restarted = new ServiceFactory();
-            foreach (var file in Directory.GetFiles(_factory.ConfigFolder, "*.config"))
-                File.Copy(file, Path.Combine(restarted.ConfigFolder, Path.GetFileName(file)));
+            using var restarted = new ServiceFactory(_factory.ConfigFolder);
             LogTo(restarted, "restarted.log");
             _c = await restarted.CreateAuthorizedClient(NewHash);
 

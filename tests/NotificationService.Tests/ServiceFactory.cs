@@ -14,7 +14,13 @@ namespace NotificationService.Tests
     {
         public const string EmptyPasswordHash = "2jmj7l5rSw0yVb/vlWAYkK/YBwk=";
 
-        public string ConfigFolder { get; } = Directory.CreateTempSubdirectory("ns-config").FullName;
+        /// <param name="configFolder">The configuration of an earlier run, for a restart; a new folder if null.</param>
+        public ServiceFactory(string? configFolder = null)
+        {
+            ConfigFolder = configFolder ?? Directory.CreateTempSubdirectory("ns-config").FullName;
+        }
+
+        public string ConfigFolder { get; }
 
         public string Environment { get; set; } = "Development";
 
