@@ -13,8 +13,7 @@ namespace NotificationService
     {
         private readonly IConfigurationService _configService;
         /// <summary>
-        /// Serializes adds so the duplicate check and the save cannot interleave; Remove does not
-        /// take it.
+        /// Serializes adds and removes so the duplicate check and the save cannot interleave.
         /// </summary>
         private SemaphoreSlim _synchronizeAddLink;
 
@@ -77,12 +76,20 @@ namespace NotificationService
 
         public async Task Remove(string id)
         {
-            var section = await _configService.GetSection<NotificationsConfiguration>();
-            // Throws IdentifierNotFoundException when the list is null or the id is unknown, so
-            // Links is not null on the next line.
-            var link = GetLink(section, id);
-            section.Links.Remove(link);
-            await _configService.SaveSection(section);
+            await _synchronizeAddLink.WaitAsync().ConfigureAwait(false);
+            try
+            {
+                var section = await _configService.GetSection<NotificationsConfiguration>();
+                // Throws IdentifierNotFoundException when the list is null or the id is unknown, so
+                // Links is not null on the next line.
+                var link = GetLink(section, id);
+                section.Links.Remove(link);
+                await _configService.SaveSection(section);
+            }
+            finally
+            {
+                _synchronizeAddLink.Release();
+            }
         }
 
         private Link GetLink(NotificationsConfiguration section, string id)

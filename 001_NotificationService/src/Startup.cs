@@ -190,9 +190,9 @@ namespace NotificationService
 
         public async Task<Core.IMessageBus?> GetActiveMessageBus(CancellationToken token)
         {
+            await _msgBusSync.WaitAsync(token);
             try
             {
-                await _msgBusSync.WaitAsync(token);
                 return _messageBus;
             }
             finally
@@ -209,9 +209,9 @@ namespace NotificationService
 
         public override async Task StartAsync(CancellationToken token)
         {
+            await _msgBusSync.WaitAsync(token);
             try
             {
-                await _msgBusSync.WaitAsync(token);
                 _messageBus = await Core.MessageBusFactory.Create(_messageBusLogger, BuildMessageBus);
             }            
             finally
@@ -224,9 +224,9 @@ namespace NotificationService
 
         public override async Task StopAsync(CancellationToken cancellationToken)
         {
+            await _msgBusSync.WaitAsync(cancellationToken);
             try
             {
-                await _msgBusSync.WaitAsync(cancellationToken);
 
                 if (_messageBus != null)
                     await _messageBus.Complete();
@@ -267,9 +267,9 @@ namespace NotificationService
 
         public async Task<IReadOnlyList<Core.Models.ProviderStatusModel>> GetProvidersStatuses(CancellationToken token)
         {
+            await _msgBusSync.WaitAsync(token);
             try
             {
-                await _msgBusSync.WaitAsync(token);
                 
                 var result = new List<Core.Models.ProviderStatusModel>();
 
@@ -312,9 +312,9 @@ namespace NotificationService
 
         public async Task<IReadOnlyList<Core.Models.ConsumerStatusModel>> GetConsumersStatuses(CancellationToken token)
         {
+            await _msgBusSync.WaitAsync(token);
             try
             {
-                await _msgBusSync.WaitAsync(token);
 
                 var result = new List<Core.Models.ConsumerStatusModel>();
 

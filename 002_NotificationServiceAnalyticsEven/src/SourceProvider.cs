@@ -67,8 +67,9 @@ namespace NotificationService.AnalyticsEventProvider
             if (eventSource.Settings?.Filters!=null)
             {
                 // Several filters may share one event type key, compared case-insensitively; all
-                // of them must approve an event of that type.
-                _filters = eventSource.Settings.Filters.ToLookup(GetFilterKey, GetFilter, StringComparer.OrdinalIgnoreCase);
+                // of them must approve an event of that type. A filter of an unknown type has no
+                // condition and filters nothing.
+                _filters = eventSource.Settings.Filters.Where(f => f.Condition != null).ToLookup(GetFilterKey, GetFilter, StringComparer.OrdinalIgnoreCase);
             }
         }
 

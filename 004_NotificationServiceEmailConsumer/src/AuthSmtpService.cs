@@ -23,7 +23,7 @@ namespace NotificationService.EmailConsumer
         {
 
             using var mail = new SmtpClient();
-            var type = server.UseSSL ? SecureSocketOptions.SslOnConnect : SecureSocketOptions.None;
+            var type = server.UseSSL ? SecureSocketOptions.SslOnConnect : SecureSocketOptions.StartTlsWhenAvailable;
             await mail.ConnectAsync(server.Address, server.Port, type);
             try
             {

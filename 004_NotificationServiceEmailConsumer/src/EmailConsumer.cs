@@ -139,6 +139,7 @@ namespace NotificationService.EmailConsumer
             catch (Exception ex)
             {
                 Status = ComponentStatus.From(ComponentState.Failed, ex);
+                throw;
             }
 
         }

@@ -108,10 +108,10 @@ namespace NotificationService.TelegramConsumer
                 throw new ArgumentException(nameof(count));
             }
 
-            // Russian noun forms: 5–20 always take "событий". Otherwise the last digit picks the
-            // form: 1 gives "событие" and 2–4 give "события". For example, 21 → событие, 23 →
-            // события, 12 → событий.
-            if (count >= 5 && count < 21)
+            // Russian noun forms: 5–20 of each hundred always take "событий". Otherwise the last
+            // digit picks the form: 1 gives "событие" and 2–4 give "события". For example, 21 →
+            // событие, 23 → события, 12 → событий, 111 → событий.
+            if (count % 100 >= 5 && count % 100 < 21)
             {
                 return "событий";
             }
@@ -136,9 +136,10 @@ namespace NotificationService.TelegramConsumer
             return CreateLineMessage(msg, sourcesInfo);
         }
 
-        private async Task SendMessageAsync(TelegramMessage message)
+        private async Task SendMessageAsync(TelegramMessage message, HashSet<long> servedUsers)
         {
-            foreach (var user in _telegramUsers.Where(x=>x.IsActive))
+            // Users served by an earlier attempt of the same batch are skipped on a retry.
+            foreach (var user in _telegramUsers.Where(x=>x.IsActive && !servedUsers.Contains(x.Id)))
             {
                 // When a single image's caption already holds the whole text (one event), the
                 // separate text message is skipped. Otherwise the text summary is sent.
@@ -164,8 +165,15 @@ namespace NotificationService.TelegramConsumer
                     catch (ApiRequestException ex) when (ex.ErrorCode == 400 && ex.Message == "Bad Request: media not found")
                     {
                         _logger.LogError(ex, "TelegramConsumer.SendMessageAsync");
+                        // The text skipped for the lone photo is sent instead.
+                        if (message.Images.Count == 1 && message.Images[0].Name == message.TextMessage)
+                        {
+                            await _bot.SendTextMessageAsync(user.Id, message.TextMessage);
+                        }
                     }
                 }
+
+                servedUsers.Add(user.Id);
             }
         }
 
@@ -227,9 +235,10 @@ namespace NotificationService.TelegramConsumer
                         // time fail fast, and those failures are not API errors, so they are
                         // retried as well.
                         var resultPolicy = retryPolicy.WrapAsync(_breaker);
+                        var servedUsers = new HashSet<long>();
 
                         _logger.LogDebug($"Trying to send message to the telegram ({Id}).");
-                        await resultPolicy.ExecuteAsync(() => SendMessageAsync(message));
+                        await resultPolicy.ExecuteAsync(() => SendMessageAsync(message, servedUsers));
                         _logger.LogDebug($"Sent message to the telegram ({Id}).");
 
                         Status = ComponentStatus.From(ComponentState.Ok);

@@ -1,3 +1,5 @@
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text.Json;
 using Xunit;
 
@@ -117,6 +119,27 @@ namespace NotificationService.Tests
         }
 
         [Fact]
+        public async Task An_email_channel_without_ssl_starts_tls_where_the_server_offers_it()
+        {
+            var certificate = Path.Combine(_factory.ConfigFolder, "smtp.pem");
+            var key = Path.Combine(_factory.ConfigFolder, "smtp.key");
+            using (var rsa = RSA.Create(2048))
+            {
+                var request = new CertificateRequest("CN=127.0.0.1", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+                File.WriteAllText(certificate, request.CreateSelfSigned(DateTimeOffset.Now, DateTimeOffset.Now.AddDays(1)).ExportCertificatePem());
+                File.WriteAllText(key, rsa.ExportPkcs8PrivateKeyPem());
+            }
+            using var smtp = HostProcess.SmtpServer($"-d --tlscert \"{certificate}\" --tlskey \"{key}\"");
+            await SetUp("tls");
+            await AddEmailChannel(smtp.Port, "00:00:01", 0);
+
+            await LogAfterMarker("tls");
+
+            HostProcess.WaitUntil(() => smtp.Output.Contains(">> b'STARTTLS'"));
+            Assert.DoesNotContain(">> b'MAIL FROM", smtp.Output);
+        }
+
+        [Fact]
         public async Task Events_of_a_linked_source_reach_the_logs_channel_with_their_images()
         {
             await SetUp("gate");
@@ -149,6 +172,22 @@ namespace NotificationService.Tests
 
             Assert.Contains(passed, log);
             Assert.DoesNotContain(stopped, log);
+        }
+
+        [Fact]
+        public async Task A_filter_of_an_unlisted_type_is_stored_and_filters_nothing()
+        {
+            await SetUp("unlisted", new { Type = "LineCrossedSideways", Condition = new { Lines = Array.Empty<object>() } },
+                new { Type = "LineCrossedIn", Condition = new { Exclude = false, Lines = new[] { new { Channel = 1, Index = 1 } } } });
+
+            await Raise("LineCrossedInEvent", new { Event = "LineCrossedIn", ChannelID = 1, LineID = 1 });
+            await Raise("LineCrossedInEvent", new { Event = "LineCrossedIn", ChannelID = 1, LineID = 2 });
+            var log = await LogAfterMarker("unlisted");
+
+            Assert.Contains("Line 1 crossed in", log);
+            Assert.DoesNotContain("Line 2 crossed in", log);
+            var filters = (await _client.Get($"Providers/GetSetting?descriptor={Api.Analytics}&objectType=Source&id={_sourceId}")).GetProperty("Settings").GetProperty("Filters");
+            Assert.Equal("LineCrossedSideways LineCrossedIn", string.Join(" ", filters.EnumerateArray().Select(f => f.GetProperty("Type").GetString())));
         }
 
         [Fact]

@@ -30,13 +30,15 @@ namespace NotificationService.Tests
         public void Dispose() => _factory.Dispose();
 
         [Fact]
-        public async Task Pass_replaces_the_admin_password()
+        public async Task Pass_replaces_the_admin_password_for_a_signed_in_caller_only()
         {
-            var client = _factory.CreateClient();
+            var anonymous = _factory.CreateClient();
+            Assert.Equal(Unauthorized, (await anonymous.PutAsJsonAsync("api/Identity/Pass", new { Password = NewHash })).StatusCode);
+            var client = await _factory.CreateAuthorizedClient();
 
             Assert.Equal(OK, (await client.PutAsJsonAsync("api/Identity/Pass", new { Password = NewHash })).StatusCode);
 
-            var old = await client.PostAsJsonAsync("api/Identity/Token", new { Username = "admin", Password = ServiceFactory.EmptyPasswordHash });
+            var old = await anonymous.PostAsJsonAsync("api/Identity/Token", new { Username = "admin", Password = ServiceFactory.EmptyPasswordHash });
             Assert.Equal(Unauthorized, old.StatusCode);
             await _factory.CreateAuthorizedClient(NewHash);
         }

@@ -1,6 +1,8 @@
 using System.Net;
 using System.Net.Http.Json;
+using System.Reflection;
 using System.Text.Json;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace NotificationService.Tests
@@ -41,6 +43,13 @@ namespace NotificationService.Tests
             var statuses = await client.GetFromJsonAsync<JsonElement>("api/Status/GetStatuses");
 
             Assert.Equal("{\"Providers\":[],\"Consumers\":[]}", statuses.GetRawText());
+
+            // A caller that gives up while waiting for the bus leaves the bus to one holder at a time.
+            var worker = _factory.Services.GetRequiredService<INotificationServiceWorker>();
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => worker.GetActiveMessageBus(new CancellationToken(true)));
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => worker.StartAsync(new CancellationToken(true)));
+            var busLock = (SemaphoreSlim)worker.GetType().GetField("_msgBusSync", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(worker)!;
+            Assert.Equal(1, busLock.CurrentCount);
         }
 
         [Fact]

@@ -53,8 +53,8 @@ namespace NotificationService.Tests
         public static HostProcess TelegramBotApi(string dataFile = "telegram.json") => new("dotnet", port =>
             $"\"{Path.Combine(RepositoryRoot, "stubs/TelegramBotApi/bin", Configuration, "net10.0/TelegramBotApi.dll")}\" --data \"{Path.Combine(AppContext.BaseDirectory, "Data", dataFile)}\" --urls http://127.0.0.1:{port}");
 
-        /// <summary>Debian's aiosmtpd, printing every mail it receives.</summary>
-        public static HostProcess SmtpServer() => new("/usr/bin/python3", port => $"-u -m aiosmtpd -n -l 127.0.0.1:{port}");
+        /// <summary>Debian's aiosmtpd, printing every mail it receives, with the given options.</summary>
+        public static HostProcess SmtpServer(string options = "") => new("/usr/bin/python3", port => $"-u -m aiosmtpd -n {options} -l 127.0.0.1:{port}");
 
         private static string Configuration => new DirectoryInfo(AppContext.BaseDirectory).Parent!.Name;
 

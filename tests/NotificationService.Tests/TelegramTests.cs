@@ -86,6 +86,19 @@ namespace NotificationService.Tests
         }
 
         [Fact]
+        public async Task A_retry_after_a_failing_user_does_not_send_again_to_the_users_served()
+        {
+            await SetUp("00:00:01", new { Id = 7001, IsActive = true }, new { Id = 4004, IsActive = true });
+
+            await _server.Raise("MotionDetectedEvent", new { Event = "Motion", ChannelID = 1 }, Jpeg);
+            HostProcess.WaitUntil(() => Sent(7001).Result.Length == 1);
+            // The first retry of the batch comes 5 s after the unknown chat 4004 failed it.
+            await Task.Delay(TimeSpan.FromSeconds(8));
+
+            Assert.Single(await Sent(7001));
+        }
+
+        [Fact]
         public async Task Ten_waiting_events_go_at_once_as_a_summary_and_an_album_of_ten()
         {
             await SetUp("01:00:00", new { Id = -1002000000002, IsActive = true });

@@ -1,3 +1,4 @@
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.IdentityModel.Tokens;
 using NotificationService.Core;
@@ -86,6 +87,7 @@ namespace NotificationService.Controllers
         }
         
         [HttpPut]
+        [Authorize]
         [Produces("application/json")]
         public async Task<ActionResult> Pass([FromBody] PasswordRequest request)
         {

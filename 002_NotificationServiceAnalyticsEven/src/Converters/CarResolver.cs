@@ -113,24 +113,23 @@ namespace NotificationService.AnalyticsEventProvider.Converters
         }
 
         /// <summary>
-        /// A key holds only the hash code of the id. String hashes are randomized per process in
-        /// .NET Core, so a key is meaningful only within one run.
+        /// A key holds the id itself, so distinct ids never share a cache entry.
         /// </summary>
         private struct CarKey
         {
-            private readonly int _carKey;
+            private readonly string _carKey;
             public CarKey(string carId)
             {
-                _carKey = carId.GetHashCode();
+                _carKey = carId;
             }
         }
 
         private struct CarGroupKey
         {
-            private readonly int _carGroupKey;
+            private readonly string _carGroupKey;
             public CarGroupKey(string carGroupId)
             {
-                _carGroupKey = carGroupId.GetHashCode();
+                _carGroupKey = carGroupId;
             }
         }
     }

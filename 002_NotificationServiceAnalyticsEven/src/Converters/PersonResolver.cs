@@ -107,21 +107,20 @@ namespace NotificationService.AnalyticsEventProvider.Converters
         }
 
         /// <summary>
-        /// A key holds only the hash code of the id. String hashes are randomized per process, so a
-        /// key is valid only within one run.
+        /// A key holds the id itself, so distinct ids never share a cache entry.
         /// </summary>
         private struct PersonKey
         {
-            private readonly int _personKey;
+            private readonly string _personKey;
 
-            public PersonKey(string id) => _personKey = id.GetHashCode();
+            public PersonKey(string id) => _personKey = id;
         }
 
         private struct PersonGroupKey
         {
-            private readonly int _groupKey;
+            private readonly string _groupKey;
 
-            public PersonGroupKey(string id) => _groupKey = id.GetHashCode();
+            public PersonGroupKey(string id) => _groupKey = id;
         }
     }
 }

@@ -66,18 +66,21 @@ namespace NotificationService.AnalyticsEventProvider.Models
                 // If the value cannot be parsed, an empty FilterSettings is returned.
                 if (JsonDocument.TryParseValue(ref reader, out var document))
                 {
-                    var root = document.RootElement;
-
-                    // A missing Type property throws KeyNotFoundException; a JSON null Type gives
-                    // null, on which TryGetValue throws.
-                    var type = root.GetProperty(nameof(FilterSettings.Type)).GetString();
-                    target.Type = type;
-                    // An unknown Type keeps the id but leaves Condition null.
-                    if (_convertTo.TryGetValue(type, out var targetType))
+                    using (document)
                     {
-                        var condition = root.GetProperty(nameof(FilterSettings.Condition)).GetRawText();
-                        target.Condition = (FilterModelBase)JsonSerializer.Deserialize(
-                            condition, targetType, _jsonConfiguration);
+                        var root = document.RootElement;
+
+                        // A missing Type property throws KeyNotFoundException; a JSON null Type gives
+                        // null, on which TryGetValue throws.
+                        var type = root.GetProperty(nameof(FilterSettings.Type)).GetString();
+                        target.Type = type;
+                        // An unknown Type keeps the id but leaves Condition null.
+                        if (_convertTo.TryGetValue(type, out var targetType))
+                        {
+                            var condition = root.GetProperty(nameof(FilterSettings.Condition)).GetRawText();
+                            target.Condition = (FilterModelBase)JsonSerializer.Deserialize(
+                                condition, targetType, _jsonConfiguration);
+                        }
                     }
                 }
 
@@ -89,11 +92,11 @@ namespace NotificationService.AnalyticsEventProvider.Models
                 writer.WriteStartObject();
                 writer.WritePropertyName(nameof(FilterSettings.Type));
                 // Type is written from the condition's own attribute, not from value.Type, so the
-                // pair always reads back consistently.
-                var type = GetFilterId(value.Condition.GetType());
+                // pair always reads back consistently; without a condition value.Type is kept.
+                var type = value.Condition == null ? value.Type : GetFilterId(value.Condition.GetType());
                 writer.WriteStringValue(type);
                 writer.WritePropertyName(nameof(FilterSettings.Condition));
-                JsonSerializer.Serialize(writer, value.Condition, value.Condition.GetType(), _jsonConfiguration);
+                JsonSerializer.Serialize(writer, value.Condition, value.Condition?.GetType() ?? typeof(FilterModelBase), _jsonConfiguration);
                 writer.WriteEndObject();
             }
 
