@@ -138,12 +138,14 @@ namespace NotificationService.TelegramConsumer
 
         private async Task SendMessageAsync(TelegramMessage message, HashSet<long> servedUsers)
         {
+            // When a single image's caption already holds the whole text (one event), the separate
+            // text message is skipped. Otherwise the text summary is sent.
+            var captionHoldsText = message.Images?.Count == 1 && message.Images[0].Name == message.TextMessage;
+
             // Users served by an earlier attempt of the same batch are skipped on a retry.
             foreach (var user in _telegramUsers.Where(x=>x.IsActive && !servedUsers.Contains(x.Id)))
             {
-                // When a single image's caption already holds the whole text (one event), the
-                // separate text message is skipped. Otherwise the text summary is sent.
-                if (message.Images?.Count != 1 || message.Images[0].Name != message.TextMessage)
+                if (!captionHoldsText)
                 {
                     await _bot.SendTextMessageAsync(user.Id, message.TextMessage);
                 }
@@ -166,7 +168,7 @@ namespace NotificationService.TelegramConsumer
                     {
                         _logger.LogError(ex, "TelegramConsumer.SendMessageAsync");
                         // The text skipped for the lone photo is sent instead.
-                        if (message.Images.Count == 1 && message.Images[0].Name == message.TextMessage)
+                        if (captionHoldsText)
                         {
                             await _bot.SendTextMessageAsync(user.Id, message.TextMessage);
                         }
