@@ -74,7 +74,7 @@ namespace NotificationService.AnalyticsEventProvider
         }
 
         public string Id { get; }
-        public string Descriptor => "NetVideo.Analytics";
+        public string Descriptor => AnalyticsProviderDefinition.AnalyticsProviderDescriptor;
         public ISourceBlock<INotificationsEvent> SourceBlock => _broadcastBlock;
         internal ITargetBlock<AnalyticsEvent> TargetBlock => _bufferBlock;
         internal ISourceBlock<AnalyticsEvent> RejectedBlock => _rejectedBlock;

@@ -14,7 +14,7 @@ namespace NotificationService.ConsoleConsumer
             _foreground = foreground;
         }
 
-        public override string Descriptor => "Console";
+        public override string Descriptor => ConsoleConsumerDefinition.ConsoleDescriptor;
 
         public override async Task Process(INotificationsEvent message)
         {

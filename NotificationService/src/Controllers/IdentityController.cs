@@ -38,11 +38,11 @@ namespace NotificationService.Controllers
                 var now = DateTime.UtcNow;
                 // создаем JWT-токен
                 var jwt = new JwtSecurityToken(
-                    issuer: "NotificationAuthenticationServer",
-                    audience: "NotificationAuthenticationClient",
+                    issuer: AuthenticationOptions.Issuer,
+                    audience: AuthenticationOptions.Audience,
                     notBefore: now,
                     claims: identity.Claims,
-                    expires: now.Add(TimeSpan.FromMinutes(720)),
+                    expires: now.Add(TimeSpan.FromMinutes(AuthenticationOptions.LifeTime)),
                     signingCredentials: new SigningCredentials(AuthenticationOptions.GetSymmetricSecurityKey(), SecurityAlgorithms.HmacSha256));
                 var encodedJwt = new JwtSecurityTokenHandler().WriteToken(jwt);
                 
