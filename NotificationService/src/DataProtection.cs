@@ -4,11 +4,11 @@ namespace NotificationService
 {
     internal static class DataProtection
     {
-        internal static void Configure(DataProtectionOptions obj)
+        internal static void Configure(DataProtectionOptions options)
         {
             // Keys are isolated per discriminator, so changing this value makes previously
             // protected payloads unreadable.
-            obj.ApplicationDiscriminator = "NotificationServices";
+            options.ApplicationDiscriminator = "NotificationServices";
         }
     }
 }

@@ -12,15 +12,15 @@ namespace NotificationService
     {
         private const string SwaggerApiName = "NotificationServiceApi";
 
-        internal static void ConfigureGenSwagger(SwaggerGenOptions obj)
+        internal static void ConfigureGenSwagger(SwaggerGenOptions options)
         {
             // The XML doc file must be generated beside the binary under the assembly name; if it
             // is missing, IncludeXmlComments throws when the document is built.
             var xmlFile = Assembly.GetExecutingAssembly().GetName().Name + ".xml";
             var xmlPath = Path.Combine(AppContext.BaseDirectory, xmlFile);
-            obj.IncludeXmlComments(xmlPath);
+            options.IncludeXmlComments(xmlPath);
 
-            obj.SwaggerDoc("v1", new OpenApiInfo
+            options.SwaggerDoc("v1", new OpenApiInfo
             {
                 Title = "Notification Service",
                 License = new OpenApiLicense
@@ -43,11 +43,11 @@ namespace NotificationService
                 Type = SecuritySchemeType.Http,
             };
 
-            obj.AddSecurityDefinition("Bearer", securityScheme);
+            options.AddSecurityDefinition("Bearer", securityScheme);
 
             // Applies the Bearer scheme to every operation; the Id must match the name given to
             // AddSecurityDefinition.
-            obj.AddSecurityRequirement(new OpenApiSecurityRequirement
+            options.AddSecurityRequirement(new OpenApiSecurityRequirement
             {
                 {
                     new OpenApiSecurityScheme
@@ -63,14 +63,14 @@ namespace NotificationService
             });
         }
 
-        internal static void ConfigureSwagger(SwaggerOptions obj)
+        internal static void ConfigureSwagger(SwaggerOptions options)
         {
         }
 
-        internal static void ConfigureSwaggerUI(SwaggerUIOptions obj)
+        internal static void ConfigureSwaggerUI(SwaggerUIOptions options)
         {
             // The path must match the "v1" document name registered in ConfigureGenSwagger.
-            obj.SwaggerEndpoint("/swagger/v1/swagger.json", SwaggerApiName);
+            options.SwaggerEndpoint("/swagger/v1/swagger.json", SwaggerApiName);
         }
     }
 }

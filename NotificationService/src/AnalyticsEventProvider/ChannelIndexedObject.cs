@@ -5,10 +5,10 @@ namespace NotificationService.AnalyticsEventProvider
         /// <summary>
         /// Builds a channel/index pair; the struct compares by value, so equal pairs match as keys.
         /// </summary>
-        public static ChannelIndexedObject From(int channel, int obj) => new ChannelIndexedObject
+        public static ChannelIndexedObject From(int channel, int index) => new ChannelIndexedObject
         {
             Channel = channel,
-            Index = obj
+            Index = index
         };
         public int Channel { get; set; }
 

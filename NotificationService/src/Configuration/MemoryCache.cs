@@ -6,12 +6,12 @@ namespace NotificationService.Configuration
 {
     static class MemoryCache
     {
-        internal static void Configure(MemoryCacheOptions obj)
+        internal static void Configure(MemoryCacheOptions options)
         {
             // When memory is compacted, half of the entries are evicted.
-            obj.CompactionPercentage = 0.5;
+            options.CompactionPercentage = 0.5;
             // Expired entries are scanned for every ten seconds.
-            obj.ExpirationScanFrequency = TimeSpan.FromSeconds(10);
+            options.ExpirationScanFrequency = TimeSpan.FromSeconds(10);
         }
     }
 }
