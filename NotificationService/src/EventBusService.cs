@@ -42,21 +42,21 @@ namespace NotificationService
                 throw new IdentifierNotFoundException(id, "Link");
 
             // Link ids match ignoring case, the same as in LinkService.Remove.
-            var notification = section.Links.FirstOrDefault(p => id.Equals(p.Id, StringComparison.OrdinalIgnoreCase));
-            if (notification == null)
+            var link = section.Links.FirstOrDefault(p => id.Equals(p.Id, StringComparison.OrdinalIgnoreCase));
+            if (link == null)
                 throw new IdentifierNotFoundException(id, "Link");
 
-            var providerSetting = await _providersService.GetSetting(notification.SourceType, "Source", notification.Source);
-            var consumerSetting = await _consumersService.GetConfigurator(notification.TargetType).GetSetting(notification.Target);
+            var providerSetting = await _providersService.GetSetting(link.SourceType, "Source", link.Source);
+            var consumerSetting = await _consumersService.GetConfigurator(link.TargetType).GetSetting(link.Target);
 
             return new LinkDetail()
             {
-                Id = notification.Id,
-                Source = notification.Source,
-                SourceType = notification.SourceType,
+                Id = link.Id,
+                Source = link.Source,
+                SourceType = link.SourceType,
                 SourceSettings = ((EventSource)providerSetting).Settings,
-                Target = notification.Target,
-                TargetType = notification.TargetType,
+                Target = link.Target,
+                TargetType = link.TargetType,
                 TargetSettings = consumerSetting.Settings,
             };
         }
@@ -87,15 +87,15 @@ namespace NotificationService
         }
 
         /// <summary>
-        /// Despite the parameter names, this matches target type and target id, ignoring case.
+        /// Matches target type and target id, ignoring case.
         /// </summary>
-        public async Task<IReadOnlyList<Link>> GetLinksByConsumer(string providerDescriptor, string providerId)
+        public async Task<IReadOnlyList<Link>> GetLinksByConsumer(string consumerDescriptor, string consumerId)
         {
             var section = await _configService.GetSection<NotificationsConfiguration>();
             if (section.Links == null)
                 return new List<Link>(0);
 
-            return section.Links.Where(p => providerDescriptor.Equals(p.TargetType, StringComparison.OrdinalIgnoreCase) && providerId.Equals(p.Target, StringComparison.OrdinalIgnoreCase)).ToList();
+            return section.Links.Where(p => consumerDescriptor.Equals(p.TargetType, StringComparison.OrdinalIgnoreCase) && consumerId.Equals(p.Target, StringComparison.OrdinalIgnoreCase)).ToList();
         }
 
         public async Task<IReadOnlyList<Link>> GetLinksByProviderId(string descriptor, string providerId)

@@ -15,12 +15,12 @@ namespace NotificationService
         /// <summary>
         /// Serializes adds and removes so the duplicate check and the save cannot interleave.
         /// </summary>
-        private SemaphoreSlim _synchronizeAddLink;
+        private SemaphoreSlim _synchronizeLinks;
 
         public LinkService(IConfigurationService configService)
         {
             _configService = configService;
-            _synchronizeAddLink = new SemaphoreSlim(1);
+            _synchronizeLinks = new SemaphoreSlim(1);
         }
 
         public async Task<IReadOnlyList<Link>> GetLinks()
@@ -33,7 +33,7 @@ namespace NotificationService
         {
             // ConfigureAwait(false) avoids resuming on a captured context while the semaphore is
             // held.
-            await _synchronizeAddLink.WaitAsync().ConfigureAwait(false);
+            await _synchronizeLinks.WaitAsync().ConfigureAwait(false);
             try
             {
                 var section = await _configService.GetSection<NotificationsConfiguration>().ConfigureAwait(false);
@@ -56,8 +56,8 @@ namespace NotificationService
 
                 // Duplicates are judged by all four fields with case-sensitive comparison, so
                 // links differing only in case are both kept.
-                var by = section.Links.FirstOrDefault(p => p.SourceType == providerDescriptor && p.Source == providerId && p.TargetType == consumerDescriptor && p.Target == consumerId);
-                if (by != null)
+                var existing = section.Links.FirstOrDefault(p => p.SourceType == providerDescriptor && p.Source == providerId && p.TargetType == consumerDescriptor && p.Target == consumerId);
+                if (existing != null)
                     throw new ArgumentException("Link with the same parameters has already exist");
 
                 section.Links.Add(link);
@@ -70,13 +70,13 @@ namespace NotificationService
             }
             finally
             {
-                _synchronizeAddLink.Release();
+                _synchronizeLinks.Release();
             }
         }
 
         public async Task Remove(string id)
         {
-            await _synchronizeAddLink.WaitAsync().ConfigureAwait(false);
+            await _synchronizeLinks.WaitAsync().ConfigureAwait(false);
             try
             {
                 var section = await _configService.GetSection<NotificationsConfiguration>();
@@ -88,7 +88,7 @@ namespace NotificationService
             }
             finally
             {
-                _synchronizeAddLink.Release();
+                _synchronizeLinks.Release();
             }
         }
 

@@ -396,10 +396,10 @@ namespace NotificationService.Controllers
 
                 // The query JSON is deserialized into whatever type the descriptor's explorer
                 // declares, then passed on with the request's cancellation token.
-                var factory = _providersService.GetExplorer(request.Descriptor);
-                var queryType = factory.GetQueryType();
-                object q = JsonHelper.ToObject(request.Query, queryType);
-                var result = await factory.QueryRequest(q, token);
+                var explorer = _providersService.GetExplorer(request.Descriptor);
+                var queryType = explorer.GetQueryType();
+                object query = JsonHelper.ToObject(request.Query, queryType);
+                var result = await explorer.QueryRequest(query, token);
                 return Json(result);
             }
 
