@@ -108,11 +108,11 @@ namespace NotificationService.AnalyticsEventProvider
 
         var endPointProvider = new EndPointProvider(_eventStreamFactory, endPointConfiguration, filter, _logger, _passwordProtectionService);
 
-        var interGroup = endPoint.GroupBy(p => p.EventSourceId);
+        var sourceGroups = endPoint.GroupBy(p => p.EventSourceId);
 
         var providers = new System.Collections.Generic.List<SourceProvider>();
 
-        foreach (var values in interGroup)
+        foreach (var values in sourceGroups)
         {
           var sourceId = values.Key;
 

@@ -26,10 +26,10 @@ namespace NotificationService.AnalyticsEventProvider
         private readonly IConfigurationService _configService;
         private readonly IPasswordProtectionService _passwordProtectionService;
 
-        public AnalyticsSourceExplorer(IConfigurationService configServer,
+        public AnalyticsSourceExplorer(IConfigurationService configService,
             IPasswordProtectionService passwordProtectionService)
         {
-            _configService = configServer;
+            _configService = configService;
             _passwordProtectionService = passwordProtectionService;
         }
 
@@ -59,9 +59,9 @@ namespace NotificationService.AnalyticsEventProvider
         /// ReceivablesCheck detectors are never offered, even though GetTypes maps them to event
         /// types.
         /// </summary>
-        private bool DetectorFilter(AnalyticsDetectorType arg)
+        private bool DetectorFilter(AnalyticsDetectorType detectorType)
         {
-            return arg != AnalyticsDetectorType.ReceivablesCheck;
+            return detectorType != AnalyticsDetectorType.ReceivablesCheck;
         }
 
         /// <summary>

@@ -28,8 +28,8 @@ namespace NotificationService.AnalyticsEventProvider
             var id = Guid.NewGuid().ToString("N");
             // The incoming password must be Base64 of UTF-8 text; anything else throws
             // FormatException before the config is touched.
-            var p = Encoding.UTF8.GetString(Convert.FromBase64String(settings.Password));
-            var pass = passwordProtectionService.Encode(p);
+            var password = Encoding.UTF8.GetString(Convert.FromBase64String(settings.Password));
+            var protectedPassword = passwordProtectionService.Encode(password);
             var endPoint = new EndPoint
             {
                 Id = id,
@@ -37,7 +37,7 @@ namespace NotificationService.AnalyticsEventProvider
                 {
                     Login = settings.Login,
                     Address = settings.Address,
-                    Password = pass
+                    Password = protectedPassword
                 }
             };
             // The list may be null in a fresh configuration, so the first add creates it.
@@ -75,15 +75,15 @@ namespace NotificationService.AnalyticsEventProvider
                 // ToList takes a snapshot of the ids, since SourceConfigurator.Remove changes
                 // config.Sources while the loop runs.
                 sources = config.Sources.Where(p => id.Equals(p.Settings.EndPointId, StringComparison.OrdinalIgnoreCase)).Select(p => p.Id).ToList();
-                foreach (var name in sources)
+                foreach (var sourceId in sources)
                 {
-                    SourceConfigurator.Remove(config, name);
+                    SourceConfigurator.Remove(config, sourceId);
                 }
             }
 
             // Удаление подключения
-            var settings = GetEndPoint(config, id);
-            config.EndPoints.Remove(settings);
+            var endPoint = GetEndPoint(config, id);
+            config.EndPoints.Remove(endPoint);
             return sources;
         }
 

@@ -92,7 +92,7 @@ namespace NotificationService.AnalyticsEventProvider
             // Retries any error except cancellation and disposal, waiting a fixed 10 s between
             // attempts.
             var policy = Policy
-                .Handle<Exception>(OnRecconectRetryHandlePredicate)
+                .Handle<Exception>(OnReconnectRetryHandlePredicate)
                 .WaitAndRetryAsync(RepeatCount,
                     i => TimeSpan.FromSeconds(10), // Пауза между попытками подключения
                     OnRetry);
@@ -141,7 +141,7 @@ namespace NotificationService.AnalyticsEventProvider
         /// <summary>
         ///     Проверка исключения для возможности повторения
         /// </summary>
-        private bool OnRecconectRetryHandlePredicate(Exception ex)
+        private bool OnReconnectRetryHandlePredicate(Exception ex)
         {
             // Cancellation and disposal mean shutdown, so these stop the retries.
             var needReconnect = !(ex is OperationCanceledException) && !(ex is ObjectDisposedException);
@@ -162,19 +162,19 @@ namespace NotificationService.AnalyticsEventProvider
         {
             // The conditions are copied into a HashSet on every event; a later change to the
             // passed sequence shows up in filtering.
-            var disposlinkLinkTo = _broadcastBlock.LinkTo(sourceProvider.TargetBlock, p => OnFilter(p, conditionItems.ToHashSet()));
-            _disposingObjects.Add(disposlinkLinkTo);
+            var link = _broadcastBlock.LinkTo(sourceProvider.TargetBlock, p => OnFilter(p, conditionItems.ToHashSet()));
+            _disposingObjects.Add(link);
         }
 
-        private bool OnFilter(AnalyticsEvent obj, HashSet<LinkConditionItem> conditions)
+        private bool OnFilter(AnalyticsEvent analyticsEvent, HashSet<LinkConditionItem> conditions)
         {
             // Events whose type name is not an SDK EventType never pass the filter.
-            if (Enum.TryParse<NetVideo.Analytics.SDK.EventType>(obj.Event, out var evt))
+            if (Enum.TryParse<NetVideo.Analytics.SDK.EventType>(analyticsEvent.Event, out var evt))
             {
                 // Lookup relies on LinkConditionItem equality over channel and event type.
                 if (conditions.Contains(new LinkConditionItem
                 {
-                    Channel = obj.ChannelID,
+                    Channel = analyticsEvent.ChannelID,
                     EventType = evt
                 }))
                 {
@@ -192,8 +192,8 @@ namespace NotificationService.AnalyticsEventProvider
         {
             // Takes everything nobody else wants, so the buffer does not keep items and grow
             // memory.
-            var endDispose = _broadcastBlock.LinkTo(DataflowBlock.NullTarget<AnalyticsEvent>());
-            _disposingObjects.Add(endDispose);
+            var terminatorLink = _broadcastBlock.LinkTo(DataflowBlock.NullTarget<AnalyticsEvent>());
+            _disposingObjects.Add(terminatorLink);
         }
 
         /// <inheritdoc/>

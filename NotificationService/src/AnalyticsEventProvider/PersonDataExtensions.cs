@@ -64,21 +64,21 @@ namespace NotificationService.AnalyticsEventProvider
         /// Brand comes before model, so "Audi" and "A4" give "Audi A4"; a missing brand leaves just
         /// "A4".
         /// </summary>
-        private static IEnumerable<string> GetBrandParts(CarBrandModel owner)
+        private static IEnumerable<string> GetBrandParts(CarBrandModel model)
         {
-            if (owner == null)
+            if (model == null)
             {
                 yield break;
             }
 
-            if (!string.IsNullOrEmpty(owner.Brand))
+            if (!string.IsNullOrEmpty(model.Brand))
             {
-                yield return owner.Brand;
+                yield return model.Brand;
             }
 
-            if (!string.IsNullOrEmpty(owner.Model))
+            if (!string.IsNullOrEmpty(model.Model))
             {
-                yield return owner.Model;
+                yield return model.Model;
             }
         }
 

@@ -91,9 +91,9 @@ namespace NotificationService.AnalyticsEventProvider
         /// The key is the event type from the condition's EventTypeAttribute, so it must match
         /// AnalyticsEvent.Event for the filter to apply.
         /// </summary>
-        private string GetFilterKey(Models.FilterSettings arg)
+        private string GetFilterKey(Models.FilterSettings filter)
         {
-            return arg.Condition.GetAttribute<EventTypeAttribute>().EventType;
+            return filter.Condition.GetAttribute<EventTypeAttribute>().EventType;
         }
         private ICustomFilter GetFilter(Models.FilterSettings filter)
         {
@@ -115,12 +115,12 @@ namespace NotificationService.AnalyticsEventProvider
             };
         }
 
-        private bool OnCustomFilter(AnalyticsEvent obj)
+        private bool OnCustomFilter(AnalyticsEvent analyticsEvent)
         {
             // An event type with no filters yields an empty sequence, and All over an empty
             // sequence is true, so unfiltered event types pass.
-            var passed = _filters == null || _filters[obj.Event].All(p => p.Approve(obj));
-            _logger.LogDebug($"{obj.ChannelID},{obj.Event},{obj.Timestamp}{(passed ? "Approved" : "Decline")}");
+            var passed = _filters == null || _filters[analyticsEvent.Event].All(p => p.Approve(analyticsEvent));
+            _logger.LogDebug($"{analyticsEvent.ChannelID},{analyticsEvent.Event},{analyticsEvent.Timestamp}{(passed ? "Approved" : "Decline")}");
             return passed;
         }
 

@@ -87,11 +87,11 @@ namespace NotificationService.AnalyticsEventProvider.Converters
                     var groups = await api.FaceRecognition.GetAllGroupsAsync(rp, token)
                         .ConfigureAwait(false);
 
-                    foreach (var @group1 in groups)
+                    foreach (var candidate in groups)
                     {
-                        if (groupId.Equals(@group1.ID, StringComparison.OrdinalIgnoreCase))
+                        if (groupId.Equals(candidate.ID, StringComparison.OrdinalIgnoreCase))
                         {
-                            group = @group1;
+                            group = candidate;
                         }
 
                         _cache.Set(new PersonGroupKey(groupId), group);

@@ -8,9 +8,9 @@ namespace NotificationService.AnalyticsEventProvider.Filters
 {
     public class LicensePlateRecognitionByGroupFilter : CustomFilterBase<LicensePlateRecognitionEvent>
     {
-        public LicensePlateRecognitionByGroupFilter(LicensePlateRecognitionByGroupFilterModel lprg) : base(lprg)
+        public LicensePlateRecognitionByGroupFilter(LicensePlateRecognitionByGroupFilterModel model) : base(model)
         {
-            Groups = new HashSet<string>(lprg.CarsGroups, StringComparer.OrdinalIgnoreCase);
+            Groups = new HashSet<string>(model.CarsGroups, StringComparer.OrdinalIgnoreCase);
         }
 
         public HashSet<string> Groups { get; set; }
