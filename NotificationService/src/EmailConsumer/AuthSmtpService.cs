@@ -22,13 +22,13 @@ namespace NotificationService.EmailConsumer
         public async Task SendMessageAsync(SmtpServer server, EmailMessage message)
         {
 
-            using var mail = new SmtpClient();
-            var type = server.UseSSL ? SecureSocketOptions.SslOnConnect : SecureSocketOptions.StartTlsWhenAvailable;
-            await mail.ConnectAsync(server.Address, server.Port, type);
+            using var client = new SmtpClient();
+            var socketOptions = server.UseSSL ? SecureSocketOptions.SslOnConnect : SecureSocketOptions.StartTlsWhenAvailable;
+            await client.ConnectAsync(server.Address, server.Port, socketOptions);
             try
             {
-                mail.AuthenticationMechanisms.Remove("NTLM");
-                await mail.AuthenticateAsync(server.Credentials);
+                client.AuthenticationMechanisms.Remove("NTLM");
+                await client.AuthenticateAsync(server.Credentials);
             }
             catch (NotSupportedException)
             {
@@ -49,7 +49,7 @@ namespace NotificationService.EmailConsumer
                     mime.AttachImage(stream, image.Type, image.Name);
                     streams.Add(stream);
                 }
-                await mail.SendAsync(mime);
+                await client.SendAsync(mime);
             }
             finally
             {

@@ -52,7 +52,7 @@ namespace NotificationService.EmailConsumer
         private void OnReset()
         {
         }
-        private void OnBreak(Exception arg1, TimeSpan arg2)
+        private void OnBreak(Exception exception, TimeSpan duration)
         {
         }
 
@@ -98,12 +98,12 @@ namespace NotificationService.EmailConsumer
         private static List<Image> GetImagesLimited(IReadOnlyList<INotificationsEvent> notificationsEvents, long maxTotalSize, int limitNumberAttachment)
         {
             var result = new List<Image>();
-            var i = 0;
+            var totalSize = 0;
             foreach (var notificationsEvent in notificationsEvents)
             {
                 if (notificationsEvent.Image == null) continue;
-                i += notificationsEvent.Image.Length;
-                if (i > maxTotalSize) break; // отправляем первые 
+                totalSize += notificationsEvent.Image.Length;
+                if (totalSize > maxTotalSize) break; // отправляем первые 
                 if (result.Count >= limitNumberAttachment) break; // ограничения сервера и разумные ограничения
 
                 var item = new Image($"{notificationsEvent.Timestamp:yyyy-MM-dd HH:mm:ss}{Image.GetExtension(notificationsEvent.ImageType)}",
@@ -161,12 +161,12 @@ namespace NotificationService.EmailConsumer
             EmailMessage email;
             try
             {
-                var monitored = new List<INotificationsEvent>();
-                while (_messageStack.TryPop(out var msg)) monitored.Add(msg);
+                var messages = new List<INotificationsEvent>();
+                while (_messageStack.TryPop(out var msg)) messages.Add(msg);
 
-                if (monitored.Count > 0)
+                if (messages.Count > 0)
                 {
-                    email = await CreateEmailMessageAsync(monitored);
+                    email = await CreateEmailMessageAsync(messages);
                     await Policy
                         .Handle<HttpRequestException>()
                         .Or<BrokenCircuitException>()

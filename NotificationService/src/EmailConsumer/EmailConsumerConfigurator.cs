@@ -138,11 +138,11 @@ namespace NotificationService.EmailConsumer
         {
             if (section.Destinations == null)
                 throw new IdentifierNotFoundException(id, "Email destination");
-            var task = section.Destinations
+            var destination = section.Destinations
                 .FirstOrDefault(p => id.Equals(p.Id, StringComparison.OrdinalIgnoreCase));
-            if (task is null)
+            if (destination is null)
                 throw new IdentifierNotFoundException(id, "Email destination");
-            return task;
+            return destination;
         }
     }
 }

@@ -28,16 +28,14 @@ namespace NotificationService.EmailConsumer
         public async Task<IConsumer[]> GetConsumers()
         {
             var config = await _configService.GetSection<EmailConfiguration>();
-            var monitors = new List<EmailConsumer>();
+            var consumers = new List<EmailConsumer>();
             if (config.Destinations == null) return System.Array.Empty<IConsumer>(); 
-            foreach (var destinations in config.Destinations)
+            foreach (var destination in config.Destinations)
             {
-                var service = new EmailConsumer(_logger, _emailService, _analyticsInfo, _protector, destinations);
-                monitors.Add(service);
+                consumers.Add(new EmailConsumer(_logger, _emailService, _analyticsInfo, _protector, destination));
             }
 
-            var consumers = monitors.ToArray();
-            return consumers;
+            return consumers.ToArray();
         }
     }
 }

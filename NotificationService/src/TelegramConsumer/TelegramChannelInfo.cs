@@ -9,9 +9,9 @@ namespace NotificationService.TelegramConsumer
     /// </summary>
     public class TelegramChannelInfo
     {
-        public static TelegramChannelInfo Create(string name, long chatid, ChatType type, byte[] logo)
+        public static TelegramChannelInfo Create(string name, long chatId, ChatType type, byte[] logo)
         {
-            return new TelegramChannelInfo(name, chatid, type, logo);
+            return new TelegramChannelInfo(name, chatId, type, logo);
         }
 
         public static TelegramChannelInfo Create(IncomingMessage msg)
@@ -25,11 +25,11 @@ namespace NotificationService.TelegramConsumer
             return Create(msg.Name, msg.Chat, msg.Type, photo);
         }
 
-        private TelegramChannelInfo(string name, long chatid, ChatType type, byte[] logo)
+        private TelegramChannelInfo(string name, long chatId, ChatType type, byte[] logo)
         {
             Name = name;
             Type = type.ToString();
-            Id = chatid;
+            Id = chatId;
             Logo = logo;
         }
 

@@ -11,7 +11,7 @@ namespace NotificationService.TelegramConsumer
     {
         private readonly IConfigurationService _configService;
 
-        public TelegramConfigurator(IConfigurationService confgService) { _configService = confgService; }
+        public TelegramConfigurator(IConfigurationService configService) { _configService = configService; }
 
         /// <summary>
         /// Generates a 32-hex-digit id without dashes and saves the whole section; model.Settings
@@ -109,12 +109,12 @@ namespace NotificationService.TelegramConsumer
         {
             var section = await _configService.GetSection<TelegramConfiguration>();
 
-            var channePayload = (ChannelSettings)model.Settings;
+            var settings = (ChannelSettings)model.Settings;
 
             var channel = GetChannel(section, model.Id);
             channel.Name = model.Name;
             channel.TimeInterval = model.TimeInterval;
-            channel.Settings = channePayload;
+            channel.Settings = settings;
 
             await _configService.SaveSection(section);
 

@@ -54,7 +54,7 @@ namespace NotificationService.TelegramConsumer
             _logger.LogWarning("Problems in the work of api telegram have been eliminated.");
         }
 
-        private void OnBreak(Exception arg1, TimeSpan arg2)
+        private void OnBreak(Exception exception, TimeSpan duration)
         {
             _logger.LogWarning("There is a problem in the work of the api telegram.");
         }
@@ -116,7 +116,7 @@ namespace NotificationService.TelegramConsumer
                 return "событий";
             }
 
-            var mod = count % MaxChannelMessage;
+            var mod = count % 10;
 
             if (mod == 1)
             {
@@ -274,11 +274,11 @@ namespace NotificationService.TelegramConsumer
         {
         }
 
-        private bool ExceptionFilter(Exception arg)
+        private bool ExceptionFilter(Exception exception)
         {
             // Non-API exceptions are retried. Among API errors only code 400 is retried; any other
             // code fails the batch at once.
-            return !(arg is ApiRequestException ex) || ex.ErrorCode == 400;
+            return !(exception is ApiRequestException ex) || ex.ErrorCode == 400;
         }
 
         public async Task<long> GetChatId(string username)
