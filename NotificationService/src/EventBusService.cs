@@ -76,9 +76,7 @@ namespace NotificationService
             if (!await configurator.IsExist(consumerId))
                 throw new IdentifierNotFoundException(consumerId, "Consumer");
 
-            string id = await _linkService.AddAsync(providerDescriptor, providerId, consumerDescriptor, consumerId);
-
-            return id;
+            return await _linkService.AddAsync(providerDescriptor, providerId, consumerDescriptor, consumerId);
         }
 
         public Task Remove(string id)
@@ -127,8 +125,7 @@ namespace NotificationService
             foreach (var link in links)
             {
                 // Name lookups run one link at a time, two awaited calls per link.
-                var by = await GetNamedLinks(link);
-                result.Add(by);
+                result.Add(await GetNamedLinks(link));
             }
 
             return result;
@@ -140,8 +137,7 @@ namespace NotificationService
             var links = await GetLinksByConsumerId(descriptor, consumerId);
             foreach (var link in links)
             {
-                var by = await GetNamedLinks(link);
-                result.Add(by);
+                result.Add(await GetNamedLinks(link));
             }
 
             return result;
@@ -152,7 +148,7 @@ namespace NotificationService
         /// </summary>
         private async Task<LinkWithNames> GetNamedLinks(Link link)
         {
-            var by = new LinkWithNames
+            return new LinkWithNames
             {
                 Id = link.Id,
                 Source = link.Source,
@@ -162,7 +158,6 @@ namespace NotificationService
                 TargetType = link.TargetType,
                 TargetName = await _consumersService.GetName(link.TargetType, link.Target),
             };
-            return by;
         }
 
         public void Rebuild()

@@ -298,20 +298,17 @@ namespace NotificationService.AnalyticsEventProvider
         /// </summary>
         private async Task<IReadOnlyList<ChannelIndexedObject>> GetActivityZones(ActivityZonesQuery zonesQuery, CancellationToken token)
         {
-            var result = await GetCountConfigurationObject<BaseActivityDetectorSettings>(zonesQuery.EndPointId, zonesQuery.Channels, (p) => p.Areas.Count);
-            return result;
+            return await GetCountConfigurationObject<BaseActivityDetectorSettings>(zonesQuery.EndPointId, zonesQuery.Channels, (p) => p.Areas.Count);
         }
 
         private async Task<IReadOnlyList<ChannelIndexedObject>> GetIntrusionAreas(IntrusionAreasQuery areaQuery, CancellationToken token)
         {
-            var result = await GetCountConfigurationObject<IntrusionDetectorSettings>(areaQuery.EndPointId, areaQuery.Channels, (p) => p.Areas.Count);
-            return result;
+            return await GetCountConfigurationObject<IntrusionDetectorSettings>(areaQuery.EndPointId, areaQuery.Channels, (p) => p.Areas.Count);
         }
 
         private async Task<IReadOnlyList<ChannelIndexedObject>> GetCrossLines(CrossingLinesQuery crossLine, CancellationToken token)
         {
-            var result = await GetCountConfigurationObject<CrossLineDetectorSettings>(crossLine.EndPointId, crossLine.Channels, (p) => p.Lines.Count);
-            return result;
+            return await GetCountConfigurationObject<CrossLineDetectorSettings>(crossLine.EndPointId, crossLine.Channels, (p) => p.Lines.Count);
         }
 
         /// <summary>

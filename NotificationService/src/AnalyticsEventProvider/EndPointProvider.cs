@@ -86,7 +86,7 @@ namespace NotificationService.AnalyticsEventProvider
         /// <summary>
         ///     Начинает обработку событий. Задача не текущего потока не блокируется.
         /// </summary>
-        public System.Threading.Tasks.Task RunAsync()
+        public Task RunAsync()
         {
             _logger.LogWarning($"--- [{GetHashCode()}] Begin try connect to end point");
             // Retries any error except cancellation and disposal, waiting a fixed 10 s between

@@ -40,7 +40,7 @@ namespace NotificationService.AnalyticsEventProvider
             if (eventSource == null) throw new ArgumentNullException(nameof(eventSource));
 
             Id = eventSource.Id;
-            _logger = NotificationService.Core.Logging.CreateLogger("SourceProvider");
+            _logger = Logging.CreateLogger("SourceProvider");
             _endPointProvider = endPointProvider;
             // The converter list is supplied lazily, so the converters reading
             // _endPointProvider.EndPoint are only built when AnalyticsConverters invokes the
@@ -79,7 +79,7 @@ namespace NotificationService.AnalyticsEventProvider
         internal ITargetBlock<AnalyticsEvent> TargetBlock => _bufferBlock;
         internal ISourceBlock<AnalyticsEvent> RejectedBlock => _rejectedBlock;
 
-        public NotificationService.Core.Models.ComponentStatus Status => _endPointProvider.Status;
+        public ComponentStatus Status => _endPointProvider.Status;
 
         private AnalyticsEvent OnRejected(AnalyticsEvent evnt)
         {

@@ -134,8 +134,7 @@ namespace NotificationService.Controllers
             {
                 new Claim(ClaimsIdentity.DefaultNameClaimType, user.Login)
             };
-            var claimsIdentity = new ClaimsIdentity(claims, "Token", ClaimsIdentity.DefaultNameClaimType, ClaimsIdentity.DefaultRoleClaimType);
-            return claimsIdentity;
+            return new ClaimsIdentity(claims, "Token", ClaimsIdentity.DefaultNameClaimType, ClaimsIdentity.DefaultRoleClaimType);
         }
         
         private IdentityConfiguration GetDefaultConfig()

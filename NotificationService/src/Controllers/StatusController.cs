@@ -36,14 +36,12 @@ namespace NotificationService.Controllers
 
         private async Task<IReadOnlyList<ConsumerStatusModel>> GetConsumersStatuses(CancellationToken token)
         {
-            var response = await _worker.GetConsumersStatuses(token);
-            return response;
+            return await _worker.GetConsumersStatuses(token);
         }
 
         private async Task<IReadOnlyList<ProviderStatusModel>> GetProvidersStatuses(CancellationToken token)
         {
-            var response = await _worker.GetProvidersStatuses(token);
-            return response;
+            return await _worker.GetProvidersStatuses(token);
         }
     }
 }

@@ -14,9 +14,7 @@ namespace NotificationService.Identity
         public byte[] ResolveHash(string password)
         {
             var input = Encoding.UTF8.GetBytes(password);
-            var res = _calculator.ComputeHash(input);
-
-            return res;
+            return _calculator.ComputeHash(input);
         }
     }
 }

@@ -92,7 +92,7 @@ namespace NotificationService.TelegramConsumer
                 }
 
                 // Reached only when x is not null; a null y is handled by Equals.
-                return x.Equals(y); ;
+                return x.Equals(y);
             }
 
             public int GetHashCode([DisallowNull] IncomingMessage obj)

@@ -53,15 +53,13 @@ namespace NotificationService.TelegramConsumer
             // No stored channels gives an empty array, not an exception.
             if (section.Channels == null) { return Array.Empty<ConsumerConfigurationModel>(); }
 
-            var result = section.Channels.Select(p => new ConsumerConfigurationModel()
+            return section.Channels.Select(p => new ConsumerConfigurationModel()
             {
                 Name = p.Name,
                 Id = p.Id,
                 TimeInterval = p.TimeInterval,
                 Settings = p.Settings
             }).ToArray();
-
-            return result;
         }
 
         public async Task<ConsumerConfigurationModel> GetSetting(string id)

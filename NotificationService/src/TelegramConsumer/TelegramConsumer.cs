@@ -13,7 +13,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Telegram.Bot.Exceptions;
 using Telegram.Bot.Types;
-using TimeSpan = System.TimeSpan;
 
 namespace NotificationService.TelegramConsumer
 {
@@ -227,8 +226,6 @@ namespace NotificationService.TelegramConsumer
                     {
                         var message = await CreateMessageAsync(messages);
 
-                        const int delayMilliseconds = DelayBetweenSendingMilliseconds;
-
                         var retryPolicy = Policy.Handle<Exception>(ExceptionFilter)
                             .WaitAndRetryAsync(RepeatCount, i => TimeSpan.FromSeconds(i * 5), OnRetry);
 
@@ -245,11 +242,11 @@ namespace NotificationService.TelegramConsumer
 
                         Status = ComponentStatus.From(ComponentState.Ok);
 
-                        _logger.LogDebug($"Delay {delayMilliseconds} ms before next send.");
+                        _logger.LogDebug($"Delay {DelayBetweenSendingMilliseconds} ms before next send.");
 
                         // The delay runs while the semaphore is still held, which keeps
                         // consecutive batches at least 10 s apart.
-                        await Task.Delay(delayMilliseconds);
+                        await Task.Delay(DelayBetweenSendingMilliseconds);
                     }
                 }
             }
