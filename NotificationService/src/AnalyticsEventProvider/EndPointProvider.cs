@@ -71,9 +71,9 @@ namespace NotificationService.AnalyticsEventProvider
             _stream.NewEvent += EventStream_NewEvent;
         }
 
-        private AnalyticsEvent OnBroadcast(AnalyticsEvent arg)
+        private AnalyticsEvent OnBroadcast(AnalyticsEvent analyticsEvent)
         {
-            return arg;
+            return analyticsEvent;
         }
 
         private void EventStream_NewEvent(object sender, AnalyticsEvent e)

@@ -13,9 +13,6 @@ namespace NotificationService.AnalyticsEventProvider
     /// </summary>
     public class EventStream : IEventStream
     {
-        /// <summary>
-        /// Pairing state: the single event still waiting for its image parts.
-        /// </summary>
         private readonly EventsStreamReader _reader;
 
         /// <summary>
@@ -165,6 +162,9 @@ namespace NotificationService.AnalyticsEventProvider
             }
         }
 
+        /// <summary>
+        /// Pairing state: the single event still waiting for its image parts.
+        /// </summary>
         private AnalyticsEvent _lastReceivedSdkEvent;
     }
 }

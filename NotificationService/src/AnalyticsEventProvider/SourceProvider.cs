@@ -124,9 +124,9 @@ namespace NotificationService.AnalyticsEventProvider
             return passed;
         }
 
-        private INotificationsEvent OnBroadcast(INotificationsEvent arg)
+        private INotificationsEvent OnBroadcast(INotificationsEvent notificationEvent)
         {
-            return arg;
+            return notificationEvent;
         }
 
         /// <summary>
@@ -190,9 +190,9 @@ namespace NotificationService.AnalyticsEventProvider
             };
         }
 
-        private Task<INotificationsEvent> OnConvert(AnalyticsEvent arg)
+        private Task<INotificationsEvent> OnConvert(AnalyticsEvent analyticsEvent)
         {
-            return _converter.Convert(Id, arg, CancellationToken.None);
+            return _converter.Convert(Id, analyticsEvent, CancellationToken.None);
         }
 
         /// <summary>
